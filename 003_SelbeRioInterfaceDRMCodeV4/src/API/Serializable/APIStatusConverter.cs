@@ -1,0 +1,27 @@
+using System;
+using EduSoft.Json;
+
+namespace SelbeRio.Interface.DRM.Code.V4.API.Serializable
+{
+    class APIStatusConverter : JsonConverter<APIStatus>
+    {
+
+        public override void WriteJson(JsonWriter writer, APIStatus value, JsonSerializer serializer)
+        {
+            writer.WriteValue(value.ToString());
+        }
+
+        public override APIStatus ReadJson(JsonReader reader, Type objectType, APIStatus existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.String)
+            {
+                if (Enum.TryParse(reader.Value?.ToString(), false, out APIStatus fingerprintType))
+                {
+                    return fingerprintType;
+                }
+            }
+            throw new JsonSerializationException($"Invalid value for FingerprintType: {reader.Value}");
+        }
+
+    }
+}
