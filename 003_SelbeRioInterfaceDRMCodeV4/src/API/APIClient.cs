@@ -7,7 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SelbeRio.Common.Logging;
 using SelbeRio.Interface.DRM.Code.V4.Activation;
-using EduSoft.Json;
+using Newtonsoft.Json;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;

@@ -1,9 +1,9 @@
-using EduSoft.Json;
-using EduSoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SelbeRio.Common.Logging;
 using SelbeRio.Interface.DRM.Code.V4.API.Serializable;
 using SelbeRio.Interface.DRM.Code.V4.Fingerprint;
-using SelbeRio.Interface.DRM.Code.V4.Signature;
+using SelbeRio.Interface.DRM.Code.V4;
 using System;
 using System.IO;
 using System.Threading;

@@ -1,5 +1,5 @@
 using System;
-using EduSoft.Json;
+using Newtonsoft.Json;
 using SelbeRio.Common.Logging;
 
 namespace SelbeRio.Interface.DRM.Code.V4.Fingerprint

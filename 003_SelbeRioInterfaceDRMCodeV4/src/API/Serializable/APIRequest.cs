@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
-using EduSoft.Json;
+using Newtonsoft.Json;
 using SelbeRio.Common.Logging;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using EduSoft.Json;
+using Newtonsoft.Json;
 using System;
 
 namespace SelbeRio.Interface.DRM.Code.V4.API.Serializable

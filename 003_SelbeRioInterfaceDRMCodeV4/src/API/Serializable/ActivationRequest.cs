@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using EduSoft.Json;
+using Newtonsoft.Json;
 using SelbeRio.Common.Logging;
 using SelbeRio.Interface.DRM.Code.V4.Fingerprint;
 

@@ -1,4 +1,4 @@
-using EduSoft.Json;
+using Newtonsoft.Json;
 using SelbeRio.Common.Logging;
 using SelbeRio.Interface.DRM.Code.V4.Fingerprint;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-using EduSoft.Json;
-using EduSoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SelbeRio.Common.Logging;
 using SelbeRio.Interface.DRM.Code.V4.Fingerprint;
 using System;

@@ -1,4 +1,4 @@
-using EduSoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using SelbeRio.Common.Logging;
 using SelbeRio.Interface.DRM.Code.V4.API;
 using SelbeRio.Interface.DRM.Code.V4.Fingerprint;
