@@ -64,9 +64,7 @@ namespace SelbeRio.Interface.DRM.Common
         {
             if (!HasSupportListener)
             {
-                // The message mentions purchase status, but this guard is for the support
-                // listener.
-                throw new System.Exception("Do not query purhcase status before adding a listener for it, result might come back before you can add it!");
+                throw new System.Exception("Do not query support status before adding a listener for it, result might come back before you can add it!");
             }
             InternalQuerySupport();
         }
