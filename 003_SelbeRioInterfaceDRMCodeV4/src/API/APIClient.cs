@@ -42,7 +42,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.API
         {
             get
             {
-                return "https://api.publisher.example/DRM/V4/";
+                return Environment.GetEnvironmentVariable("DRM_API_URL") ?? "https://api.publisher.example/DRM/V4/";
             }
         }
 
