@@ -43,13 +43,18 @@ namespace SelbeRio.Tests
             return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
         }
 
-        private static (bool returned, bool? success, ConverterErrorCode? code) Upgrade(ActivationConverter converter)
+        private static (bool returned, bool? success, ConverterErrorCode? code) Upgrade(ActivationConverter converter, string v3Json)
         {
             bool? success = null;
             ConverterErrorCode? code = null;
             converter.UpdateComplete += (updated, error) => (success, code) = (updated, error);
-            bool returned = converter.ConvertToV4(Package, MacFingerprintStorage.Instance);
-            return (returned, success, code);
+            PlayerPrefs.SetString("user_info", EncryptV3(v3Json));
+            using (new LicenceServer(FreeLoopbackUrl()))
+            {
+                bool returned = converter.ConvertToV4(Package, MacFingerprintStorage.Instance);
+                PlayerPrefs.DeleteKey("user_info");
+                return (returned, success, code);
+            }
         }
 
         [Fact]
@@ -82,23 +87,15 @@ namespace SelbeRio.Tests
         [Fact]
         public void WindowsConverterReportsTheServersUpgradeRefusal()
         {
-            PlayerPrefs.SetString("user_info", EncryptV3("{\"Activated\":true,\"ActivationID\":42}"));
-            using (new LicenceServer(FreeLoopbackUrl()))
-            {
-                Assert.Equal((true, false, ConverterErrorCode.OLD_ACTIVATION_NOT_FOUND), Upgrade(new WindowsActivationV3Converter(null)));
-            }
-            PlayerPrefs.DeleteKey("user_info");
+            Assert.Equal((true, false, ConverterErrorCode.OLD_ACTIVATION_NOT_FOUND),
+                Upgrade(new WindowsActivationV3Converter(null), "{\"Activated\":true,\"ActivationID\":42}"));
         }
 
         [Fact]
         public void AndroidConverterReportsTheRefusedKey()
         {
-            PlayerPrefs.SetString("user_info", EncryptV3("{\"Activated\":true,\"Key\":\"abc-def-ghi\"}"));
-            using (new LicenceServer(FreeLoopbackUrl()))
-            {
-                Assert.Equal((true, false, ConverterErrorCode.INVALID_KEY_ID), Upgrade(new AndroidActivationConverter(null)));
-            }
-            PlayerPrefs.DeleteKey("user_info");
+            Assert.Equal((true, false, ConverterErrorCode.INVALID_KEY_ID),
+                Upgrade(new AndroidActivationConverter(null), "{\"Activated\":true,\"Key\":\"abc-def-ghi\"}"));
         }
     }
 }
