@@ -34,12 +34,15 @@ namespace SelbeRio.Common.Logging.File
                 return;
             }
 
-            Directory.CreateDirectory(FolderPath);
             string path = Path.Combine(FolderPath, FileName);
 
-            if (GuardFileCount && !System.IO.File.Exists(path))
+            if (!System.IO.File.Exists(path))
             {
-                DeleteOldestFiles(MaxFileCount - 1);
+                Directory.CreateDirectory(FolderPath);
+                if (GuardFileCount)
+                {
+                    DeleteOldestFiles(MaxFileCount - 1);
+                }
             }
 
             System.IO.File.AppendAllText(path, DateTime.Now.ToString("O") + " " + line + Environment.NewLine);
