@@ -36,7 +36,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.API.Serializable
             return min + (int)(BitConverter.ToUInt32(buffer, 0) % (uint)(max - min));
         }
 
-        protected internal void Sing(List<string> elements, string secret)
+        protected internal void Sign(List<string> elements, string secret)
         {
 
             elements.Add(NONCE.ToString());

@@ -38,7 +38,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.API.Serializable
             elements.Add(fingerprint);
             elements.Add(Enum.GetName(typeof(FingerprintType), authType));
 
-            this.Sing(elements, secret);
+            this.Sign(elements, secret);
         }
     }
 }

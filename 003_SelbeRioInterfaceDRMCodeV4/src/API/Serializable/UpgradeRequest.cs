@@ -31,7 +31,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.API.Serializable
             vals.Add(fingerprint);
             vals.Add(System.Enum.GetName(typeof(FingerprintType), fingerPrintType));
 
-            Sing(vals, secret);
+            Sign(vals, secret);
         }
 
     }
