@@ -14,17 +14,17 @@ namespace SelbeRio.Interface.DRM.Code.V4.Activation
 
         public static void Activate(string key, string packageName, IFingerprintStorage storage, ActivateCallback callback)
         {
-            ActivateReturnVal activate_ReturnVal = APIClient.Instance.Activate(key, packageName, storage.Fingerprint, storage.FingerprintType, (apiResponse, isTransmissionError) =>
+            ActivateReturnVal returnVal = APIClient.Instance.Activate(key, packageName, storage.Fingerprint, storage.FingerprintType, (apiResponse, isTransmissionError) =>
             {
-                AcivationRequestDone(apiResponse, isTransmissionError, packageName, storage.Fingerprint, callback, key);
+                ActivationRequestDone(apiResponse, isTransmissionError, packageName, storage.Fingerprint, callback, key);
             });
 
-            if (activate_ReturnVal != ActivateReturnVal.SENT)
+            if (returnVal != ActivateReturnVal.SENT)
             {
 
                 ActivationStatusCode code;
 
-                switch (activate_ReturnVal)
+                switch (returnVal)
                 {
                     case ActivateReturnVal.INVALID_KEY:
                         code = ActivationStatusCode.INVALID_KEY;
@@ -46,7 +46,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.Activation
             }
         }
 
-        private static void AcivationRequestDone(APIResponse<ActivationResult> response, bool isTransmissionError, string packageName, string fingerprint, ActivateCallback externalCallback, string originalKey)
+        private static void ActivationRequestDone(APIResponse<ActivationResult> response, bool isTransmissionError, string packageName, string fingerprint, ActivateCallback externalCallback, string originalKey)
         {
 
             if (isTransmissionError)
