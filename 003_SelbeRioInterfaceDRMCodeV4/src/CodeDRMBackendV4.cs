@@ -180,7 +180,7 @@ namespace SelbeRio.Interface.DRM.Code.V4
 
         }
 
-        void OnlineValidationComplete(APIResponse<bool?> response, bool istransmiterror)
+        void OnlineValidationComplete(APIResponse<bool?> response, bool isTransmitError)
         {
             if (response.Status == APIStatus.OK && response.Data != null && response.Data == false)
             {
