@@ -114,9 +114,8 @@ namespace SelbeRio.Interface.DRM.Code.V4.API
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.ToString();
                 return ActivateReturnVal.INVALID_KEY;
             }
 
@@ -151,9 +150,9 @@ namespace SelbeRio.Interface.DRM.Code.V4.API
 
         }
 
-        private bool IsValidKey(string keyCopy)
+        private bool IsValidKey(string normalizedKey)
         {
-            string[] splitted = keyCopy.Split('-');
+            string[] splitted = normalizedKey.Split('-');
 
             if (splitted.Length != 3)
             {
@@ -267,7 +266,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.API
 
             yield return null;
 
-            bool hasError = false;
+            bool callbackInvoked = false;
 
             if (request.result == UnityWebRequest.Result.Success)
             {
@@ -279,7 +278,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.API
 
                     callback.Invoke(response, false);
 
-                    hasError = true;
+                    callbackInvoked = true;
 
                 }
                 catch (Exception e)
@@ -304,11 +303,11 @@ namespace SelbeRio.Interface.DRM.Code.V4.API
 
                 callback.Invoke(response, true);
 
-                hasError = true;
+                callbackInvoked = true;
 
             }
 
-            if (!hasError)
+            if (!callbackInvoked)
             {
 
                 APIResponse<CallbackType> response = new APIResponse<CallbackType>();
