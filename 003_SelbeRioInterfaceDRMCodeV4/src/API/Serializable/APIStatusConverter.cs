@@ -15,12 +15,12 @@ namespace SelbeRio.Interface.DRM.Code.V4.API.Serializable
         {
             if (reader.TokenType == JsonToken.String)
             {
-                if (Enum.TryParse(reader.Value?.ToString(), false, out APIStatus fingerprintType))
+                if (Enum.TryParse(reader.Value?.ToString(), false, out APIStatus status))
                 {
-                    return fingerprintType;
+                    return status;
                 }
             }
-            throw new JsonSerializationException($"Invalid value for FingerprintType: {reader.Value}");
+            throw new JsonSerializationException($"Invalid value for APIStatus: {reader.Value}");
         }
 
     }
