@@ -36,7 +36,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.Activation.Converter
         protected string[] GetOldContent()
         {
 
-            List<string> out_val = new List<string>();
+            List<string> oldContents = new List<string>();
 
             bool didReadSaveFile = false;
 
@@ -58,8 +58,8 @@ namespace SelbeRio.Interface.DRM.Code.V4.Activation.Converter
                 EDULogger.Log(
                     "Found old player prefs",
                     "DRM");
-                if (!out_val.Contains(content))
-                    out_val.Add(PlayerPrefs.GetString("user_info"));
+                if (!oldContents.Contains(content))
+                    oldContents.Add(PlayerPrefs.GetString("user_info"));
 
             }
             else
@@ -69,7 +69,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.Activation.Converter
                     "DRM");
             }
 
-            return out_val.ToArray();
+            return oldContents.ToArray();
         }
 
         protected static string DecryptV3(string encryptedString)

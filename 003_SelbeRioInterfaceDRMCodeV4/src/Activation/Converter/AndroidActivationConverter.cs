@@ -83,7 +83,7 @@ namespace SelbeRio.Interface.DRM.Code.V4.Activation.Converter
                                 "DRM");
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         EDULogger.Log("Failed to process old content, will try other source if possible",
                             "DRM");
